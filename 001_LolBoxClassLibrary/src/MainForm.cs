@@ -161,10 +161,16 @@ namespace LolBoxClassLibrary
         {
             Process[] pros = Process.GetProcesses();
             foreach(Process p in pros){
-                if (p.ProcessName.ToLower().StartsWith("lolboxclient"))
+                try
                 {
-                    label_display.Text = "关闭正在运行的盒子程序。";
-                    p.Kill();
+                    if (p.ProcessName.ToLower().StartsWith("lolboxclient"))
+                    {
+                        label_display.Text = "关闭正在运行的盒子程序。";
+                        p.Kill();
+                    }
+                }
+                catch
+                {
                 }
             }
             if (File.Exists(tmpPath+"\\"+applicationFile))
@@ -214,8 +220,7 @@ namespace LolBoxClassLibrary
 
         private void MainForm_Load_1(object sender, EventArgs e)
         {
-            Thread t = new Thread(new ThreadStart(doUpdateThread));
-            t.Start();
+            this.doUpdateThread();
         }
     } //end class
 }
