@@ -15,15 +15,15 @@ namespace LolBox.Tests
     public class LolBoxTests : IDisposable
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "lolbox-" + Guid.NewGuid().ToString("N"));
-        private readonly string www;
+        private readonly string updateDir;
         private readonly string url;
         private readonly Process server;
 
         public LolBoxTests()
         {
-            www = Path.Combine(dir, "www", "update");
-            Directory.CreateDirectory(www);
-            Directory.CreateDirectory(Path.Combine(dir, "tmp"));
+            updateDir = P("www", "update");
+            Directory.CreateDirectory(updateDir);
+            Directory.CreateDirectory(P("tmp"));
             foreach (string f in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
                 File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
             url = "http://127.0.0.1:" + FreePort() + "/";
@@ -71,7 +71,7 @@ namespace LolBox.Tests
 
         private void ServeVersion(string version)
         {
-            File.WriteAllText(Path.Combine(www, "updater.xml"), "<updater><version>" + version + "</version><zipfile>update.zip</zipfile></updater>");
+            File.WriteAllText(Path.Combine(updateDir, "updater.xml"), "<updater><version>" + version + "</version><zipfile>update.zip</zipfile></updater>");
         }
 
         private Process Run(string exe, string args)
@@ -95,7 +95,7 @@ namespace LolBox.Tests
             Directory.CreateDirectory(pkg);
             if (updateFilesXml != null) File.WriteAllText(Path.Combine(pkg, "updatefiles.xml"), updateFilesXml);
             foreach (string f in files) File.WriteAllText(Path.Combine(pkg, f), "new");
-            ZipFile.CreateFromDirectory(pkg, Path.Combine(www, "update.zip"));
+            ZipFile.CreateFromDirectory(pkg, Path.Combine(updateDir, "update.zip"));
             return Run("AutoUpgrade.exe", "\"" + url + "update/update.zip\" \".\\tmp\\\\\" update.zip LolBoxClient.exe");
         }
 
