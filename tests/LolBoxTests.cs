@@ -26,13 +26,14 @@ namespace LolBox.Tests
             Directory.CreateDirectory(P("tmp"));
             foreach (string f in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
                 File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
-            url = "http://127.0.0.1:" + FreePort() + "/";
-            ProcessStartInfo psi = new ProcessStartInfo("python3", "-m http.server " + new Uri(url).Port + " --bind 127.0.0.1 --directory www") { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true };
+            int port = FreePort();
+            url = "http://127.0.0.1:" + port + "/";
+            ProcessStartInfo psi = new ProcessStartInfo("python3", "-m http.server " + port + " --bind 127.0.0.1 --directory www") { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true };
             server = Process.Start(psi);
             server.BeginErrorReadLine();
             for (int i = 0; ; i++)
             {
-                try { new TcpClient("127.0.0.1", new Uri(url).Port).Close(); break; }
+                try { new TcpClient("127.0.0.1", port).Close(); break; }
                 catch (SocketException) when (i < 100) { Thread.Sleep(100); }
             }
         }
