@@ -45,6 +45,7 @@ namespace LolBoxClassLibrary
         {
             try
             {
+                if (e.Error != null) throw e.Error;
                 this.label_display.Text = "文件接收完成";
                 this.UnZip();
                 this.label_display.Text = "执行安装更新程序";
@@ -144,7 +145,7 @@ namespace LolBoxClassLibrary
                     if(Directory.Exists(f.DestPath + f.FileName))
                     {
                         label_display.Text = string.Format("删除目录-{0}", f.FileName);
-                        Directory.Delete(f.DestPath+ f.FileName);
+                        Directory.Delete(f.DestPath+ f.FileName, true);
                     }
                     continue;
                 }
