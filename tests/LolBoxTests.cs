@@ -82,10 +82,10 @@ namespace LolBox.Tests
             return Process.Start(psi);
         }
 
-        private bool RunStartupToEnd()
+        private bool RunStartupToEnd(string appVersion, string serverVersion)
         {
-            ServeVersion("1.0.0");
-            SetAppConfig("1.0.0", url);
+            ServeVersion(serverVersion);
+            SetAppConfig(appVersion, url);
             Assert.True(Run("LolBoxStartup.exe", "").WaitForExit(60000));
             return ClientStarted();
         }
@@ -152,7 +152,7 @@ namespace LolBox.Tests
         {
             File.WriteAllText(P("tmp", "AutoUpgrade.exe"), "new updater");
             File.WriteAllText(P("tmp", "update.zip"), "");
-            RunStartupToEnd();
+            RunStartupToEnd("1.0.0", "1.0.0");
             Assert.Equal("new updater", File.ReadAllText(P("AutoUpgrade.exe")));
             Assert.Equal(new[] { P("tmp", "updater.xml") }, Directory.GetFiles(P("tmp")));
         }
@@ -160,7 +160,9 @@ namespace LolBox.Tests
         [Fact]
         public void StartupStartsClientWhenNotOlderThanServer()
         {
-            Assert.True(RunStartupToEnd());
+            Assert.True(RunStartupToEnd("1.0.0", "1.0.0"));
+            File.Delete(P("LolBoxClient.log"));
+            Assert.True(RunStartupToEnd("1.0.10", "1.0.9"));
         }
 
         [Fact]

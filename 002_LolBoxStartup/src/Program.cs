@@ -34,7 +34,7 @@ namespace LolBoxStartup
                     MessageBox.Show("无可用服务器，不能自动更新程序，其他功能也可能会受影响！", "LOL宝库-提示");
                 }
                 ClassBaseInfo.GetUpdaterConfigFileInfo();
-                if (ClassBaseInfo.AppVersion.CompareTo(ClassBaseInfo.ServerVersion) >= 0)
+                if (new Version(ClassBaseInfo.AppVersion).CompareTo(new Version(ClassBaseInfo.ServerVersion)) >= 0)
                 {
                     Process.Start(ClassBaseInfo.LOLBoxClientExeDir);
                 }
