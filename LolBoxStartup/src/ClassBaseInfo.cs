@@ -39,10 +39,8 @@ namespace LolBoxStartup
                 XmlDocument xDoc = new XmlDocument();
                 xDoc.Load(AppConfigPath);
                 XmlNode xNode = xDoc.DocumentElement;
-                XmlNode xNodeChild;
-                foreach (XmlNode item in xNode.ChildNodes)
+                foreach (XmlNode xNodeChild in xNode.ChildNodes)
                 {
-                    xNodeChild = (XmlNode)item;
                     if (xNodeChild.Name == "version")
                     {
                         AppVersion = xNodeChild.InnerText;
