@@ -60,13 +60,12 @@ namespace LolBoxClassLibrary
         private void client_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
             label_display.Text = string.Format("开始下载文件{0}-{1}%...",this.updateZipfile,e.ProgressPercentage);
-            this.progressBar1.Value = (int)e.ProgressPercentage;
+            this.progressBar1.Value = e.ProgressPercentage;
         }
 
 
         private void StartDownload()
         {
-            WebRequest w = WebRequest.Create(this.URL);
             label_display.Text = string.Format("开始下载文件{0}...", updateZipfile);
             client.DownloadFileAsync(new Uri(this.URL), this.tmpPath + this.updateZipfile);
         }
