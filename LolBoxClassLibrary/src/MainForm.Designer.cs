@@ -69,7 +69,7 @@ namespace LolBoxClassLibrary
             this.MinimumSize = new System.Drawing.Size(420, 170);
             this.Name = "MainForm";
             this.Text = "自动更新";
-            this.Load += new System.EventHandler(this.MainForm_Load_1);
+            this.Load += new System.EventHandler(this.MainForm_Load);
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).EndInit();
             this.ResumeLayout(false);
             this.PerformLayout();

@@ -206,7 +206,7 @@ namespace LolBoxClassLibrary
             base.WndProc(ref msg);
         }
 
-        private void doUpdateThread()
+        private void startUpdate()
         {
             try
             {
@@ -218,9 +218,9 @@ namespace LolBoxClassLibrary
             }
         }
 
-        private void MainForm_Load_1(object sender, EventArgs e)
+        private void MainForm_Load(object sender, EventArgs e)
         {
-            this.doUpdateThread();
+            this.startUpdate();
         }
     } //end class
 }
